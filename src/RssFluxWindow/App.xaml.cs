@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RssFluxWindow
+{
+    public partial class App : Application
+    {
+    }
+}

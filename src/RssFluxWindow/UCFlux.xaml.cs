@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.ServiceModel.Syndication;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+
+using System.Xml;
+
+namespace RssFluxWindow
+{
+    /// <summary>
+    /// Logique d'interaction pour UCFlux.xaml
+    /// </summary>
+    public partial class UCFlux : Button
+    {
+
+
+        /// <summary>
+        /// Read only by Load, in list order.
+        /// </summary>
+        List<string> listUrl;
+
+        BackgroundWorker BackgroundWorker = new BackgroundWorker();
+
+        int i = 0;
+
+        List<SyndicationItem> feeds = new List<SyndicationItem>();
+
+
+        public UCFlux()
+        {
+            InitializeComponent();
+
+            listUrl = new List<string>();
+            listUrl.Add("http://news.google.com/?output=rss");
+            listUrl.Add("http://news.google.fr/?output=rss");
+
+            // Runs before the worker starts, so feeds is filled first. The constructor blocks on
+            // the network until every feed has been read or has failed.
+            Load();
+
+            BackgroundWorker.DoWork += BackgroundWorker_DoWork;
+            BackgroundWorker.RunWorkerAsync();
+
+        }
+
+        private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            frmContents.Url = new System.Uri(feeds[i].Links[0].Uri.AbsoluteUri, System.UriKind.RelativeOrAbsolute);
+            frmContents.ScriptErrorsSuppressed = true;
+
+            frmContents.Navigate(feeds[i].Links[0].Uri.AbsoluteUri);
+
+            if (i < feeds.Count)
+            {
+                i++;
+            }
+            else
+                i = 0;
+        }
+
+        public void Load()
+        {
+                try
+                {
+                    foreach (string item in listUrl)
+                    {
+                        List<SyndicationItem> feedReadByUrl = new List<SyndicationItem>();
+
+                        using (XmlReader mXMLReader = XmlReader.Create(item))
+                        {
+                            try
+                            {
+
+                                SyndicationFeed feed = SyndicationFeed.Load(mXMLReader);
+
+                                if (feed.Items.FirstOrDefault() != null)
+                                {
+                                    // Keeps at most six items per feed, so two feeds give at most
+                                    // twelve entries.
+                                    feedReadByUrl = feed.Items.Take(6).ToList<SyndicationItem>();
+                                    feeds.AddRange(feedReadByUrl);
+                                }
+                            }
+                            catch (Exception e)
+                            {
+
+                            }
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.StackTrace);
+                }
+        }
+
+
+        private void Button_Click(System.Object sender, System.Windows.RoutedEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Clicking the control opens RssFluxView as a modal dialog. The view's constructor already
+        /// applies the same centering and half-work-area size, and it loads its own feeds.
+        /// </summary>
+        private void frmContents_Click(Object sender, EventArgs e)
+        {
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                RssFluxView vRssFluxView = new RssFluxView();
+                vRssFluxView.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                vRssFluxView.Width = SystemParameters.WorkArea.Width / 2;
+                vRssFluxView.Height = SystemParameters.WorkArea.Height / 2;
+                vRssFluxView.ShowDialog();
+            }), System.Windows.Threading.DispatcherPriority.Normal);
+        }
+
+    }
+}
