@@ -49,10 +49,15 @@ namespace RssFluxWindow
 
         private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            frmContents.Url = new System.Uri(feeds[i].Links[0].Uri.AbsoluteUri, System.UriKind.RelativeOrAbsolute);
-            frmContents.ScriptErrorsSuppressed = true;
+            string link = feeds[i].Links[0].Uri.AbsoluteUri;
 
-            frmContents.Navigate(feeds[i].Links[0].Uri.AbsoluteUri);
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                frmContents.Url = new System.Uri(link, System.UriKind.RelativeOrAbsolute);
+                frmContents.ScriptErrorsSuppressed = true;
+
+                frmContents.Navigate(link);
+            }), System.Windows.Threading.DispatcherPriority.Normal);
 
             if (i < feeds.Count)
             {
