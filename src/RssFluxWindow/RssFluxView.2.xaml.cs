@@ -145,6 +145,8 @@ namespace RssFluxWindow
 
                              for (int j = 0; j < feeds.Count; j++)
                              {
+                                   if (feeds[j].Links.Count == 0)
+                                       continue;
                                    System.Windows.Forms.WebBrowser vWebBrowser = new System.Windows.Forms.WebBrowser();
                                    // The item's first link is the page loaded into the tile.
                                    vWebBrowser.Url = new System.Uri(feeds[j].Links[0].Uri.AbsoluteUri, System.UriKind.RelativeOrAbsolute);

@@ -128,10 +128,11 @@ namespace RssFluxWindow
                         // before any error.
                         for (int i = 0; i < Items.Count; i++)
                         {
+                            // An item without a link has no page to preview.
+                            if (Items[i].Links.Count == 0)
+                                continue;
                             System.Windows.Forms.WebBrowser browser =
                                 new System.Windows.Forms.WebBrowser();
-                            // Every item needs at least one link; Links[0] is read without a
-                            // check.
                             browser.Url = 
                                 new Uri(Items[i].Links[0].Uri.AbsoluteUri, 
                                 UriKind.RelativeOrAbsolute);
