@@ -127,7 +127,7 @@ namespace Tools.RssFlux
                      
                         if (lstFeedItems.SelectedValue is SyndicationItem == true)
                         {
-                            vWebBrowser.Url = (lstFeedItems.Items[0] as SyndicationItem).Links[0].Uri;
+                            vWebBrowser.Url = (lstFeedItems.SelectedValue as SyndicationItem).Links[0].Uri;
                         }
                     }
                 }

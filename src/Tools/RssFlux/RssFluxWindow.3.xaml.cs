@@ -95,12 +95,12 @@ namespace Tools.RssFlux
             finally
             {
                 // Runs after a failed load too. When the selected item has links, the browser goes
-                // to the first listed item's first link.
+                // to its first link.
                 System.Windows.Forms.WebBrowser wb2 = ((System.Windows.Forms.Integration.WindowsFormsHost)FormHost).Child as System.Windows.Forms.WebBrowser;
                 if (lstFeedItems.SelectedValue is SyndicationItem)
                     if ((lstFeedItems.SelectedValue as SyndicationItem).Links.Count > 0)
                         if(lstFeedItems.SelectedValue is SyndicationItem)
-                            wb2.Url = (lstFeedItems.Items[0] as SyndicationItem).Links[0].Uri;
+                            wb2.Url = (lstFeedItems.SelectedValue as SyndicationItem).Links[0].Uri;
             }
         }
 

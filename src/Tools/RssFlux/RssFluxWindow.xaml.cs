@@ -100,7 +100,7 @@ namespace Tools.RssFlux{
                 if (FeedItemList.SelectedValue is System.ServiceModel.Syndication.SyndicationItem)
                     if ((FeedItemList.SelectedValue as System.ServiceModel.Syndication.SyndicationItem).Links.Count >0)
                     browser
-                        .Url = (FeedItemList.Items[0] as System.ServiceModel.Syndication.SyndicationItem).Links[0].Uri;
+                        .Url = (FeedItemList.SelectedValue as System.ServiceModel.Syndication.SyndicationItem).Links[0].Uri;
             }
         }
 
