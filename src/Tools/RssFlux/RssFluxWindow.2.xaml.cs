@@ -141,10 +141,17 @@ namespace Tools.RssFlux
         /// </summary>
         private void button1_Click(object sender, EventArgs e)
         {
-            using (XmlReader mXMLReader = XmlReader.Create(comboBoxRss.Text))
+            try
             {
-                SyndicationFeed feed = SyndicationFeed.Load(mXMLReader);
-                lstFeedItems.ItemsSource = feed.Items;
+                using (XmlReader mXMLReader = XmlReader.Create(comboBoxRss.Text))
+                {
+                    SyndicationFeed feed = SyndicationFeed.Load(mXMLReader);
+                    lstFeedItems.ItemsSource = feed.Items;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.StackTrace);
             }
         }
 

@@ -107,10 +107,17 @@ namespace Tools.RssFlux
         private void button1_Click(object sender, EventArgs e)
         {            
             // Reads the feed from the typed text rather than from the selected item.
-            using (XmlReader reader = XmlReader.Create(comboBoxRss.Text))
+            try
             {
-                SyndicationFeed feed = SyndicationFeed.Load(reader);
-                lstFeedItems.ItemsSource = feed.Items;
+                using (XmlReader reader = XmlReader.Create(comboBoxRss.Text))
+                {
+                    SyndicationFeed feed = SyndicationFeed.Load(reader);
+                    lstFeedItems.ItemsSource = feed.Items;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.StackTrace);
             }
         }
 

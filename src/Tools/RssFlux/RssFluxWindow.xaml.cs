@@ -107,11 +107,18 @@ namespace Tools.RssFlux{
         private void button1_Click(object sender, EventArgs e)
         {
             // Reads Text rather than the selection, so a typed URL that is not in the list can be
-            // loaded. Errors are not caught here.
-            using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(FeedSelector.Text))
+            // loaded. Errors go to the console, as in comboBoxRss_SelectionChanged.
+            try
             {
-                var feed = System.ServiceModel.Syndication.SyndicationFeed.Load(reader);
-                FeedItemList.ItemsSource = feed.Items;
+                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(FeedSelector.Text))
+                {
+                    var feed = System.ServiceModel.Syndication.SyndicationFeed.Load(reader);
+                    FeedItemList.ItemsSource = feed.Items;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.StackTrace);
             }
         }
 
