@@ -63,7 +63,7 @@ namespace RssFluxWindow
             {
                 StackPanelConnection.Visibility = System.Windows.Visibility.Collapsed;
 
-                Load();
+                System.Threading.ThreadPool.QueueUserWorkItem(state => Load());
             }
             else
             {
@@ -248,7 +248,7 @@ namespace RssFluxWindow
             {
                 StackPanelConnection.Visibility = System.Windows.Visibility.Collapsed;
 
-                Load();
+                System.Threading.ThreadPool.QueueUserWorkItem(state => Load());
             }
             else
             {

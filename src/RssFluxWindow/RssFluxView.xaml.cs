@@ -59,7 +59,7 @@ namespace RssFluxWindow
             if (NetworkInterface.GetIsNetworkAvailable())
             {
                 LoadingPanel.Visibility = Visibility.Hidden;
-                this.Load();
+                ThreadPool.QueueUserWorkItem(state => this.Load());
             }
             else {
                 LoadingPanel.Visibility = Visibility.Visible;
@@ -206,7 +206,7 @@ namespace RssFluxWindow
             if (NetworkInterface.GetIsNetworkAvailable())
             {
                 LoadingPanel.Visibility = Visibility.Hidden;
-                this.Load();
+                ThreadPool.QueueUserWorkItem(state => this.Load());
             }
             else {
                 LoadingPanel.Visibility = Visibility.Visible;

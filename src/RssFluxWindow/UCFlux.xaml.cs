@@ -38,10 +38,6 @@ namespace RssFluxWindow
             listUrl.Add("http://news.google.com/?output=rss");
             listUrl.Add("http://news.google.fr/?output=rss");
 
-            // Runs before the worker starts, so feeds is filled first. The constructor blocks on
-            // the network until every feed has been read or has failed.
-            Load();
-
             BackgroundWorker.DoWork += BackgroundWorker_DoWork;
             BackgroundWorker.RunWorkerAsync();
 
@@ -49,6 +45,10 @@ namespace RssFluxWindow
 
         private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
+            // Runs on the worker before feeds is read, so the constructor does not wait on the
+            // network.
+            Load();
+
             string link = feeds[i].Links[0].Uri.AbsoluteUri;
 
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
