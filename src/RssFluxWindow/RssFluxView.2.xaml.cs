@@ -108,9 +108,9 @@ namespace RssFluxWindow
                         // Ignore lets such feeds load.
                         readerSettings.DtdProcessing = DtdProcessing.Ignore;
 
-                        using (XmlReader mXMLReader = XmlReader.Create(item, readerSettings))
+                        try
                         {
-                            try
+                            using (XmlReader mXMLReader = XmlReader.Create(item, readerSettings))
                             {
 
                                 SyndicationFeed feed = SyndicationFeed.Load(mXMLReader);
@@ -123,10 +123,10 @@ namespace RssFluxWindow
                                     feeds.AddRange(feedReadByUrl);
                                 }
                             }
-                            catch (Exception e)
-                            {
-                               
-                            }
+                        }
+                        catch (Exception e)
+                        {
+                           
                         }
                     }
                 }

@@ -90,13 +90,11 @@ namespace RssFluxWindow
                 {
                     List<SyndicationItem> mis = new List<SyndicationItem>();
 
-                    // Opening the reader sits outside the inner try, so an error here ends the
-                    // whole loop through the outer catch. A parse error only skips the current
-                    // feed.
-                    using (XmlReader reader = XmlReader.Create(cia))
+                    // A feed that cannot be opened or parsed is skipped, and the next one is
+                    // still read.
+                    try
                     {
-
-                        try
+                        using (XmlReader reader = XmlReader.Create(cia))
                         {
                             //combind rss per rss
                             SyndicationFeed feed = SyndicationFeed.Load(reader);
@@ -107,8 +105,8 @@ namespace RssFluxWindow
                                 Items.AddRange(mis);
                             }
                         }
-                        catch (Exception ex) { 
-                        }
+                    }
+                    catch (Exception ex) { 
                     }
 
 

@@ -75,9 +75,9 @@ namespace RssFluxWindow
                     {
                         List<SyndicationItem> feedReadByUrl = new List<SyndicationItem>();
 
-                        using (XmlReader mXMLReader = XmlReader.Create(item))
+                        try
                         {
-                            try
+                            using (XmlReader mXMLReader = XmlReader.Create(item))
                             {
 
                                 SyndicationFeed feed = SyndicationFeed.Load(mXMLReader);
@@ -90,10 +90,10 @@ namespace RssFluxWindow
                                     feeds.AddRange(feedReadByUrl);
                                 }
                             }
-                            catch (Exception e)
-                            {
+                        }
+                        catch (Exception e)
+                        {
 
-                            }
                         }
                     }
                 }
