@@ -170,8 +170,8 @@ namespace Tools.RssFlux
             try
             {
                 webRequest = (HttpWebRequest)WebRequest.Create(url);
-                webResponse = (HttpWebResponse)webRequest.GetResponse();
                 webRequest.Timeout = 5000;
+                webResponse = (HttpWebResponse)webRequest.GetResponse();
 
                 sRead = new StreamReader(webResponse.GetResponseStream(), Encoding.Default);
                 strReturn = TrimScript(sRead.ReadToEnd());

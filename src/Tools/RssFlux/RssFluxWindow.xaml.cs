@@ -53,7 +53,7 @@ namespace Tools.RssFlux{
         /// <summary>
         /// 桌面存储位置
         /// </summary>
-        public static string GenuisDesktopFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal)+ "~GenuisDesktop";
+        public static string GenuisDesktopFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal)+ "\\GenuisDesktop";
 
         /// <summary>
         /// Shows the selected item's first link. A null selection or an item with no links leaves
