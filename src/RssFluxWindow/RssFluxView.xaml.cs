@@ -86,23 +86,23 @@ namespace RssFluxWindow
             var Items = new List<SyndicationItem>();
             try
             {
-                foreach (var cia in rss)
+                foreach (var feedUrl in rss)
                 {
-                    List<SyndicationItem> mis = new List<SyndicationItem>();
+                    List<SyndicationItem> feedItems = new List<SyndicationItem>();
 
                     // A feed that cannot be opened or parsed is skipped, and the next one is
                     // still read.
                     try
                     {
-                        using (XmlReader reader = XmlReader.Create(cia))
+                        using (XmlReader reader = XmlReader.Create(feedUrl))
                         {
                             //combind rss per rss
                             SyndicationFeed feed = SyndicationFeed.Load(reader);
                             // Empty feeds add nothing.
                             if (feed.Items.FirstOrDefault() != null)
                             {
-                                mis = feed.Items.Take(4).ToList();
-                                Items.AddRange(mis);
+                                feedItems = feed.Items.Take(4).ToList();
+                                Items.AddRange(feedItems);
                             }
                         }
                     }
@@ -162,7 +162,7 @@ namespace RssFluxWindow
                             btn.BorderThickness = new Thickness(2);
                             btn.Width = 275;
                             btn.Height = 275;
-                            var index = this.FeedPanel.Children.Add(btn);
+                            this.FeedPanel.Children.Add(btn);
                             System.Threading.Thread.SpinWait(3000);
                         }
 
@@ -170,7 +170,7 @@ namespace RssFluxWindow
                     , System.Windows.Threading.DispatcherPriority.Background);
             }
             // after load process set volume
-            int suc = waveOutSetVolume(IntPtr.Zero, currVol);
+            waveOutSetVolume(IntPtr.Zero, currVol);
         }
 
         private void Window_MouseLeftButtonDown(object sender, System.EventArgs e)
