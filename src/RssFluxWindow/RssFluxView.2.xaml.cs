@@ -100,7 +100,7 @@ namespace RssFluxWindow
                 
                 try
                 {
-                    foreach (string item in listUrl)
+                    foreach (string url in listUrl)
                     {
                         List<SyndicationItem> feedReadByUrl = new List<SyndicationItem>();
                         XmlReaderSettings readerSettings = new XmlReaderSettings();
@@ -110,7 +110,7 @@ namespace RssFluxWindow
 
                         try
                         {
-                            using (XmlReader mXMLReader = XmlReader.Create(item, readerSettings))
+                            using (XmlReader mXMLReader = XmlReader.Create(url, readerSettings))
                             {
 
                                 SyndicationFeed feed = SyndicationFeed.Load(mXMLReader);

@@ -25,7 +25,7 @@ namespace RssFluxWindow
 
         BackgroundWorker BackgroundWorker = new BackgroundWorker();
 
-        int i = 0;
+        int itemIndex = 0;
 
         List<SyndicationItem> feeds = new List<SyndicationItem>();
 
@@ -49,7 +49,7 @@ namespace RssFluxWindow
             // network.
             Load();
 
-            string link = feeds[i].Links[0].Uri.AbsoluteUri;
+            string link = feeds[itemIndex].Links[0].Uri.AbsoluteUri;
 
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -59,25 +59,25 @@ namespace RssFluxWindow
                 frmContents.Navigate(link);
             }), System.Windows.Threading.DispatcherPriority.Normal);
 
-            if (i < feeds.Count)
+            if (itemIndex < feeds.Count)
             {
-                i++;
+                itemIndex++;
             }
             else
-                i = 0;
+                itemIndex = 0;
         }
 
         public void Load()
         {
                 try
                 {
-                    foreach (string item in listUrl)
+                    foreach (string url in listUrl)
                     {
                         List<SyndicationItem> feedReadByUrl = new List<SyndicationItem>();
 
                         try
                         {
-                            using (XmlReader mXMLReader = XmlReader.Create(item))
+                            using (XmlReader mXMLReader = XmlReader.Create(url))
                             {
 
                                 SyndicationFeed feed = SyndicationFeed.Load(mXMLReader);
