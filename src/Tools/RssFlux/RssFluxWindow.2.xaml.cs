@@ -200,14 +200,14 @@ namespace Tools.RssFlux
             // Removes script blocks whose only attribute is type="text/javascript". Without
             // RegexOptions.Singleline the dot stops at line breaks, so blocks spanning several
             // lines survive this pass and the next.
-            string regEx3 = "<script type=\"text/javascript\">(.*?)</script>";
-            Regex regPattern2 = new Regex(regEx3);
-            strAfterTrim = regPattern2.Replace(htmlDocText, "");
+            string pattern = "<script type=\"text/javascript\">(.*?)</script>";
+            Regex regex = new Regex(pattern);
+            strAfterTrim = regex.Replace(htmlDocText, "");
 
             // Removes script blocks that have other attributes before the type attribute.
-            regEx3 = "<script (.*?)type=\"text/javascript\">(.*?)</script>";
-            regPattern2 = new Regex(regEx3);
-            strAfterTrim = regPattern2.Replace(strAfterTrim, "");
+            pattern = "<script (.*?)type=\"text/javascript\">(.*?)</script>";
+            regex = new Regex(pattern);
+            strAfterTrim = regex.Replace(strAfterTrim, "");
 
             // Any script tag still left is wrapped in an HTML comment. Example: <script
             // src="a.js"></script> becomes <!--<script src="a.js"></script>-->.

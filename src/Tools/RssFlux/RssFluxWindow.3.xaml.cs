@@ -158,11 +158,11 @@ namespace Tools.RssFlux
             string htmlTrimResult = "";
             // Without RegexOptions.Singleline, '.' does not match newlines, so only scripts
             // written on one line are removed.
-            string strPatten = "<script type=\"text/javascript\">(.*?)</script>";
-            Regex reg = new Regex(strPatten);
+            string pattern = "<script type=\"text/javascript\">(.*?)</script>";
+            Regex reg = new Regex(pattern);
             htmlTrimResult = reg.Replace(htmlDocText, "");
-            strPatten = "<script (.*?)type=\"text/javascript\">(.*?)</script>";
-            reg = new Regex(strPatten);
+            pattern = "<script (.*?)type=\"text/javascript\">(.*?)</script>";
+            reg = new Regex(pattern);
             htmlTrimResult = reg.Replace(htmlTrimResult, "");
             // Any remaining script is commented out, e.g. "<script src=a></script>" becomes
             // "<!--<script src=a></script>-->".

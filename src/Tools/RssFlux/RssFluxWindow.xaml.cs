@@ -170,11 +170,11 @@ namespace Tools.RssFlux{
             // Only script and style blocks with no line break inside are removed: without
             // RegexOptions.Singleline, "." does not match newlines. Matching is case-sensitive.
             string str = "";
-            string patten = "<script[^>]*?>.*?</script>";
-            System.Text.RegularExpressions.Regex rex = new System.Text.RegularExpressions.Regex(patten);
+            string pattern = "<script[^>]*?>.*?</script>";
+            System.Text.RegularExpressions.Regex rex = new System.Text.RegularExpressions.Regex(pattern);
             str = rex.Replace(htmlStr, "");
-            patten = @"<style[^>]*?>.*?</style>";
-            rex = new System.Text.RegularExpressions.Regex(patten);
+            pattern = @"<style[^>]*?>.*?</style>";
+            rex = new System.Text.RegularExpressions.Regex(pattern);
             str = rex.Replace(str, "");
             // Exact-text rewrites of one link tag into a plain stylesheet link; any variation in
             // spacing or attribute order is left as is.
